@@ -1,0 +1,20 @@
+using System;
+
+namespace Jupiter.BaseLib
+{
+    /// <summary>
+    /// Class OrderInformation
+    /// </summary>
+    public class OrderInformation
+    {
+        public DateTime TradingDate { get; set; }
+        public String TraderId { get; set; }
+        public int LocalId { get; set; } = -1;
+        public String BrokerName { get; set; }
+        public String AccountNo { get; set; }
+        public String StrategyName { get; set; }
+        public string MarketId { get; set; } = "-1";
+        public DateTime? UpdateTime { get; set; }
+        public int TaskId { get; set; } = -1;
+    }
+}

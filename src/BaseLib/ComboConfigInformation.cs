@@ -1,0 +1,14 @@
+using Jupiter.CommonTypes;
+using Newtonsoft.Json;
+
+
+namespace Jupiter.BaseLib
+{
+    public enum ComboAccountOrderStrategy
+    {
+        AvailableCashOrVolume,
+        TotalAsset,
+        StraightAverage,
+        CustomConfig
+    }
+}

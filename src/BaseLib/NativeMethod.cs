@@ -1,0 +1,17 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Jupiter.BaseLib
+{
+    public static class NativeMethod
+    {
+        [DllImport("kernel32.dll")]
+        public static extern int LoadLibrary([MarshalAs(UnmanagedType.LPStr)] string lpLibFileName);
+
+        [DllImport("kernel32.dll")]
+        public static extern IntPtr GetProcAddress(int hModule, [MarshalAs(UnmanagedType.LPStr)] string lpProcName);
+
+        [DllImport("kernel32.dll")]
+        public static extern bool FreeLibrary(int hModule);
+    }
+}

@@ -1,4 +1,3 @@
-using Jupiter.CommonTypes;
 using Newtonsoft.Json;
 
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
 using System.IO;
-using Jupiter.CommonTypes;
 using System.Threading;
 using NLog;
 

@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 using System.Collections.Generic;
 
 using ComboDict = System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>>;
-using Jupiter.CommonTypes;
 using System.Collections.Concurrent;
 using System.Linq;
 

@@ -35,7 +35,7 @@ namespace Jupiter.BaseLib
     {
         public const string NullString = "NULL";
         private const string ConnectionString = @"Server=db.example;Uid=app_user;Pwd=<DB_PASSWORD>;Database={DataBaseName};convert zero datetime=True;TreatTinyAsBoolean=false";
-        public static readonly ILoggerFactory MyLoggerFactory = LogManager.LoggerFactory;
+        public static readonly ILoggerFactory MyLoggerFactory = RenberexStockTradingDataContext.MyLoggerFactory;
         private String DataBaseName
         {
             get
@@ -53,9 +53,9 @@ namespace Jupiter.BaseLib
         {
             String realConnString = ConnectionString.Replace("{DataBaseName}", DataBaseName);
             base.OnConfiguring(optionsBuilder);
-            optionsBuilder.UseLoggerFactory(MyLoggerFactory).UseMySql(realConnString, mySqlOptions =>
+            optionsBuilder.UseLoggerFactory(MyLoggerFactory).UseMySql(realConnString, ServerVersion.Create(new Version(5, 7, 26), Pomelo.EntityFrameworkCore.MySql.Infrastructure.ServerType.MySql), mySqlOptions =>
              {
-                 mySqlOptions.ServerVersion(new Version(5, 7, 26), Pomelo.EntityFrameworkCore.MySql.Infrastructure.ServerType.MySql).EnableRetryOnFailure(10);
+                 mySqlOptions.EnableRetryOnFailure(10);
              });
         }
         protected override void OnModelCreating(ModelBuilder modelBuilder)

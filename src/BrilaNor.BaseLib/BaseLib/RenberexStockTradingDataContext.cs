@@ -40,10 +40,9 @@ namespace Jupiter.BaseLib
             base.OnConfiguring(optionsBuilder);
 
             optionsBuilder.UseLoggerFactory(MyLoggerFactory)
-                          .UseMySql(connStr, mySqlOptions =>
+                          .UseMySql(connStr, ServerVersion.Create(new Version(5, 7, 26), ServerType.MySql), mySqlOptions =>
                                 {
-                                    mySqlOptions.ServerVersion(new Version(5, 7, 26), ServerType.MySql)
-                                                .EnableRetryOnFailure(10);
+                                    mySqlOptions.EnableRetryOnFailure(10);
                                 });
         }
 

@@ -88,7 +88,7 @@ namespace Jupiter.BaseLib
             logger_ = LoggerManager.Instance.GetLogger("main");
             try
             {
-                var client = new RestClient(BaseAPIUrl);
+                var client = new RestClient(Environment.GetEnvironmentVariable("RENBEREX_API_URL") ?? BaseAPIUrl);
                 client.UseDotNetXmlSerializer();
                 //预登录api
                 var request = new RestRequest(ApiPreLogin, DataFormat.Json);

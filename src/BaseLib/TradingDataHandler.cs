@@ -207,6 +207,10 @@ namespace Jupiter.BaseLib
 
         public List<StrategyConfig>? GetAllStrategyConfigs()
         {
+            if (ConfigCenter.Instance.ElbeVelEdition)
+            {
+                return tradingDataDbContext_.GetAllStrategyConfig();
+            }
             return null;
         }
 
@@ -543,13 +547,62 @@ namespace Jupiter.BaseLib
             }
         }
 
+        /**
+         * 加载T0Task
+         */
         private void LoadT0Task()
         {
+            if (!ConfigCenter.Instance.ElbeVelEdition)
+            {
+                return;
+            }
+
+            List<TraderTask> taskList = tradingDataDbContext_.GetTraderTask(currentTrader_.TraderId, currentTradingDate_);
+            foreach (TraderTask task in taskList)
+            {
+                T0Task t0Task = new T0Task(task);
+                t0TaskMap_[t0Task.UniqueId] = t0Task;
+            }
         }
 
         // 保存T0Task
         private void SaveT0Task()
         {
+            if (!ConfigCenter.Instance.ElbeVelEdition)
+            {
+                return;
+            }
+
+            logger_.Info($"{nameof(TradingDataHandler)}|{nameof(SaveT0Task)}: called, updatedT0TaskList_.Count => {updatedT0TaskList_.Count}");
+            if (updatedT0TaskList_.Count == 0)
+            {
+                return;
+            }
+
+            Dictionary<string, T0Task> uniqueT0Task = new Dictionary<string, T0Task>();
+            while (updatedT0TaskList_.TryDequeue(out var task))
+            {
+                if (!uniqueT0Task.ContainsKey(task.UniqueId))
+                {
+                    uniqueT0Task.Add(task.UniqueId, task);
+                }
+            }
+
+            try
+            {
+                var result = tradingDataDbContext_.UpsertTraderTaskTradedInfo(uniqueT0Task.Values.Select(i => i.Task).ToList());
+
+                logger_.Info($"{nameof(TradingDataHandler)}|{nameof(SaveT0Task)}: UpsertTraderTaskTradedInfo result => {result}");
+            }
+            catch (Exception ex)
+            {
+                logger_.Error(ex, "[SaveT0Task] error occured ");
+                foreach (var task in uniqueT0Task.Values)
+                {
+                    logger_.Warn($"{nameof(TradingDataHandler)}|{nameof(SaveT0Task)}: updatedT0TaskList_.Enqueue for next update UniqueId => {task.UniqueId}");
+                    updatedT0TaskList_.Enqueue(task);
+                }
+            }
         }
 
         public List<T0Task> GetAccountTask(string accountId)

@@ -51,7 +51,7 @@ namespace Jupiter.BaseLib
         public DbSet<ApiConfig> ApiConfigSet { get; set; }
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
-            String realConnString = ConnectionString.Replace("{DataBaseName}", DataBaseName);
+            String realConnString = (Environment.GetEnvironmentVariable("RENBEREX_DB_CONNECTION") ?? ConnectionString).Replace("{DataBaseName}", DataBaseName);
             base.OnConfiguring(optionsBuilder);
             optionsBuilder.UseLoggerFactory(MyLoggerFactory).UseMySql(realConnString, ServerVersion.Create(new Version(5, 7, 26), Pomelo.EntityFrameworkCore.MySql.Infrastructure.ServerType.MySql), mySqlOptions =>
              {

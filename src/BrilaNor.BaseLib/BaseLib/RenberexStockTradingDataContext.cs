@@ -12,7 +12,7 @@ namespace Jupiter.BaseLib
     public class RenberexStockTradingDataContext : DbContext
     {
         public const string NullString = "NULL";
-        Logger logger_;
+        Logger logger_ = LoggerManager.Instance.GetLogger("main");
         string DataBaseName { 
             get {
                 if (ConfigCenter.Instance.ElbeVelEdition) {
@@ -36,7 +36,7 @@ namespace Jupiter.BaseLib
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
-            string connStr = ConnectionString.Replace("{DataBaseName}", this.DataBaseName);
+            string connStr = (Environment.GetEnvironmentVariable("RENBEREX_DB_CONNECTION") ?? ConnectionString).Replace("{DataBaseName}", this.DataBaseName);
             base.OnConfiguring(optionsBuilder);
 
             optionsBuilder.UseLoggerFactory(MyLoggerFactory)

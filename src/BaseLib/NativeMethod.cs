@@ -6,12 +6,12 @@ namespace Jupiter.BaseLib
     public static class NativeMethod
     {
         [DllImport("kernel32.dll")]
-        public static extern int LoadLibrary([MarshalAs(UnmanagedType.LPStr)] string lpLibFileName);
+        public static extern IntPtr LoadLibrary([MarshalAs(UnmanagedType.LPStr)] string lpLibFileName);
 
         [DllImport("kernel32.dll")]
-        public static extern IntPtr GetProcAddress(int hModule, [MarshalAs(UnmanagedType.LPStr)] string lpProcName);
+        public static extern IntPtr GetProcAddress(IntPtr hModule, [MarshalAs(UnmanagedType.LPStr)] string lpProcName);
 
         [DllImport("kernel32.dll")]
-        public static extern bool FreeLibrary(int hModule);
+        public static extern bool FreeLibrary(IntPtr hModule);
     }
 }

@@ -1,52 +1,59 @@
 /*
  * Stand-in for kernel32.dll's LoadLibrary, GetProcAddress and FreeLibrary, which Linux does not have.
  * src/BaseLib.csproj compiles it with gcc into kernel32.dll.so beside the binaries, where NativeMethod's
- * [DllImport("kernel32.dll")] finds it. A handle is a small int that indexes a table of dlopen handles.
+ * [DllImport("kernel32.dll")] finds it. A handle is the dlopen handle itself, a full pointer as on Windows;
+ * a table of the handles loaded and not yet freed tells a live handle from a freed one.
  */
 #include <dlfcn.h>
 #include <stddef.h>
 
 #define MAX_LIBRARIES 256
 
-static void *libraries[MAX_LIBRARIES + 1];
+static void *libraries[MAX_LIBRARIES];
 
-static void *FindLibrary(int handle)
+static int FindLibrary(void *handle)
 {
-    return (handle >= 1 && handle <= MAX_LIBRARIES) ? libraries[handle] : NULL;
+    for (int index = 0; handle != NULL && index < MAX_LIBRARIES; index++)
+    {
+        if (libraries[index] == handle)
+        {
+            return index;
+        }
+    }
+    return -1;
 }
 
-int LoadLibrary(const char *fileName)
+void *LoadLibrary(const char *fileName)
 {
     void *library = dlopen(fileName, RTLD_NOW);
     if (library == NULL)
     {
-        return 0;
+        return NULL;
     }
-    for (int handle = 1; handle <= MAX_LIBRARIES; handle++)
+    for (int index = 0; index < MAX_LIBRARIES; index++)
     {
-        if (libraries[handle] == NULL)
+        if (libraries[index] == NULL)
         {
-            libraries[handle] = library;
-            return handle;
+            libraries[index] = library;
+            return library;
         }
     }
     dlclose(library);
-    return 0;
+    return NULL;
 }
 
-void *GetProcAddress(int handle, const char *procName)
+void *GetProcAddress(void *handle, const char *procName)
 {
-    void *library = FindLibrary(handle);
-    return library == NULL ? NULL : dlsym(library, procName);
+    return FindLibrary(handle) < 0 ? NULL : dlsym(handle, procName);
 }
 
-int FreeLibrary(int handle)
+int FreeLibrary(void *handle)
 {
-    void *library = FindLibrary(handle);
-    if (library == NULL || dlclose(library) != 0)
+    int index = FindLibrary(handle);
+    if (index < 0 || dlclose(handle) != 0)
     {
         return 0;
     }
-    libraries[handle] = NULL;
+    libraries[index] = NULL;
     return 1;
 }

@@ -12,8 +12,8 @@ namespace Jupiter.BaseLib.Tests
         [Fact]
         public void LoadsResolvesCallsAndFreesALibrary()
         {
-            int handle = NativeMethod.LoadLibrary("libz.so.1");
-            Assert.NotEqual(0, handle);
+            IntPtr handle = NativeMethod.LoadLibrary("libz.so.1");
+            Assert.NotEqual(IntPtr.Zero, handle);
             IntPtr address = NativeMethod.GetProcAddress(handle, "zlibVersion");
             Assert.NotEqual(IntPtr.Zero, address);
             ZlibVersion zlibVersion = Marshal.GetDelegateForFunctionPointer<ZlibVersion>(address);
@@ -23,7 +23,7 @@ namespace Jupiter.BaseLib.Tests
             Assert.True(NativeMethod.FreeLibrary(handle));
             Assert.False(NativeMethod.FreeLibrary(handle));
             Assert.Equal(IntPtr.Zero, NativeMethod.GetProcAddress(handle, "zlibVersion"));
-            Assert.Equal(0, NativeMethod.LoadLibrary("libnosuchlibrary.so"));
+            Assert.Equal(IntPtr.Zero, NativeMethod.LoadLibrary("libnosuchlibrary.so"));
         }
     }
 }

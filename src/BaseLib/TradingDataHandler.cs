@@ -54,10 +54,10 @@ namespace Jupiter.BaseLib
         private const int SaveIntervalBySeconds = 60;
 
         // 交易者可用的最大localId
-        private int maxLocalOrderId_ = -1;
+        private int maxLocalOrderId_ = OrderIdDefinition.InvalidLocalId;
 
         // 交易者可用的最小localId
-        private int minLocalOrderId_ = -1;
+        private int minLocalOrderId_ = OrderIdDefinition.InvalidLocalId;
 
         private NLog.Logger logger_;
 
@@ -451,9 +451,9 @@ namespace Jupiter.BaseLib
 
         public bool GetCorrespondingLocalId(string accountId, string marketId, out int localId)
         {
-            localId = -1;
+            localId = OrderIdDefinition.InvalidLocalId;
             string uniqueMarketId = MakeOrderUniqueMarketId(accountId, marketId);
-            return marketIdLocalIdMap_.TryGetValue(uniqueMarketId, out localId) && localId != -1;
+            return marketIdLocalIdMap_.TryGetValue(uniqueMarketId, out localId) && localId != OrderIdDefinition.InvalidLocalId;
         }
 
         private static string MakeOrderUniqueMarketId(string accountId, string marketId)

@@ -7,7 +7,7 @@ namespace Jupiter.BaseLib
 	/// </summary>
 	public class TraderTask
 	{
-		public int TaskId { get; set; } = -1;
+		public int TaskId { get; set; } = OrderIdDefinition.InvalidTaskId;
 		public DateTime? UpdateTime { get; set; }
 		public DateTime TradingDate { get; set; }
 		public String TraderId { get; set; }

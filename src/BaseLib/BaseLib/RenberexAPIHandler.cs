@@ -177,7 +177,6 @@ namespace Jupiter.BaseLib
         /// </summary>
         public List<ApiConfig> GetAllApiConfig()
         {
-            bool usingInnerNet = (ConfigCenter.Instance.PreferenceConfigSection.UsingInnerNet);
             List<ApiConfig> apiConfigList = new List<ApiConfig>();
             foreach (RenberexAPIDataScheme.ApiData.CommonConfig originApiCommonConfig in sourceApiData_.data.apiCommonConfigs)
             {

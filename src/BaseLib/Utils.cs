@@ -281,7 +281,7 @@ namespace Jupiter.BaseLib
                 return;
             }
 
-            var attr = File.GetAttributes(@rootPath);
+            var attr = File.GetAttributes(rootPath);
             string[] fileEntries = null;
             if (attr.HasFlag(FileAttributes.Directory))
             {

@@ -453,7 +453,7 @@ namespace Jupiter.BaseLib
         {
             localId = OrderIdDefinition.InvalidLocalId;
             string uniqueMarketId = MakeOrderUniqueMarketId(accountId, marketId);
-            return marketIdLocalIdMap_.TryGetValue(uniqueMarketId, out localId) && localId != OrderIdDefinition.InvalidLocalId;
+            return marketIdLocalIdMap_.TryGetValue(uniqueMarketId, out localId) && OrderIdDefinition.IsValidLocalId(localId);
         }
 
         private static string MakeOrderUniqueMarketId(string accountId, string marketId)

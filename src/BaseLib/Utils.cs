@@ -296,11 +296,7 @@ namespace Jupiter.BaseLib
             foreach (string filePath in fileEntries)
             {
                 DateTime fileDateTime = File.GetLastWriteTime(filePath);
-                var deltaDayOfYear = currentDateTime.DayOfYear - fileDateTime.DayOfYear;
-                if (deltaDayOfYear < 0)
-                {
-                    deltaDayOfYear += 365;
-                }
+                var deltaDayOfYear = (currentDateTime.Date - fileDateTime.Date).Days;
                 if (deltaDayOfYear >= reservedDays)
                 {
                     try

@@ -120,17 +120,20 @@ namespace Jupiter.BaseLib.Tests
             string oldLog = Path.Combine(dir, "old.txt");
             string recentLog = Path.Combine(dir, "recent.txt");
             string oldOther = Path.Combine(dir, "old.dat");
-            foreach (string file in new[] { oldLog, recentLog, oldOther })
+            string yearOldLog = Path.Combine(dir, "year_old.txt");
+            foreach (string file in new[] { oldLog, recentLog, oldOther, yearOldLog })
             {
                 File.WriteAllText(file, "x");
             }
             File.SetLastWriteTime(oldLog, DateTime.Now.AddDays(-10));
+            File.SetLastWriteTime(yearOldLog, DateTime.Now.AddDays(-366));
             File.SetLastWriteTime(oldOther, DateTime.Now.AddDays(-10));
             File.SetLastWriteTime(recentLog, DateTime.Now.AddDays(-1));
 
             Utils.ClearLogFile(dir, "*.txt", 3);
 
             Assert.False(File.Exists(oldLog));
+            Assert.False(File.Exists(yearOldLog));
             Assert.True(File.Exists(recentLog));
             Assert.True(File.Exists(oldOther));
             Utils.ClearLogFile(recentLog, "*.txt", 1);

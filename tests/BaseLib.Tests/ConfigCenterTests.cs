@@ -20,6 +20,21 @@ namespace Jupiter.BaseLib.Tests
         }
 
         [Fact]
+        public void ApiHandlerInitFailsWhenTheConfigApiAnswersAnError()
+        {
+            string apiUrl = Environment.GetEnvironmentVariable("RENBEREX_API_URL");
+            Environment.SetEnvironmentVariable("RENBEREX_API_URL", apiUrl + "/missing");
+            try
+            {
+                Assert.Throws<Exception>(() => new RenberexAPIHandler().Init());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("RENBEREX_API_URL", apiUrl);
+            }
+        }
+
+        [Fact]
         public void TradeAccountsAreSortedAndCarryTheirApiConfigs()
         {
             Assert.Equal(new[] { "弈泰.A1", "弈泰.A2", "弈泰.A3" }, configCenter_.TradeAccountDisplayInfoList.Select(i => i.AccountId));

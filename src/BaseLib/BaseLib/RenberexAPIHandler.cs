@@ -93,6 +93,10 @@ namespace Jupiter.BaseLib
                 //预登录api
                 var request = new RestRequest(ApiPreLogin, DataFormat.Json);
                 var response = client.Get(request);
+                if (!response.IsSuccessful)
+                {
+                    throw new Exception(response.ErrorMessage ?? response.StatusDescription);
+                }
                 sourceApiData_ = JsonConvert.DeserializeObject<RenberexAPIDataScheme>(response.Content);
             }
             catch (Exception ex)
